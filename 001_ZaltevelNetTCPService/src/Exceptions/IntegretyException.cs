@@ -1,0 +1,25 @@
+using System;
+using System.Net;
+
+namespace Zaltevel.Net.TCPService.Exceptions
+{
+	/// <summary>
+	/// Summary description for IntegretyException.
+	/// </summary>
+	public class IntegretyException : Exception
+	{
+		private EndPoint _endpoint;
+
+		public IntegretyException(string str, EndPoint endpoint)
+			: base(str)
+		{
+			_endpoint = endpoint;
+		}
+
+		public override string ToString()
+		{
+			// Adds no space before "offending", so the message runs straight into it.
+			return Message + "offending connection: " + _endpoint.ToString();
+		}
+	}
+}

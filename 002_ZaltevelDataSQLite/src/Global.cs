@@ -1,0 +1,7 @@
+namespace Zaltevel.Data.SQLite
+{
+    public class Global
+    {
+        static public string DatabasePath = "Databases";
+    }
+}
