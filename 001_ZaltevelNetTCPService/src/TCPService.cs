@@ -115,7 +115,16 @@ namespace Zaltevel.Net.TCPService
 			logger.DebugFormat("AcceptCallback {0}", Thread.CurrentThread.ManagedThreadId.ToString());
 
 			Socket listener = (Socket)ar.AsyncState;
-			Socket client = listener.EndAccept(ar);
+			Socket client;
+			try
+			{
+				client = listener.EndAccept(ar);
+			}
+			catch(ObjectDisposedException)
+			{
+				// Stop closed the listener; this server takes no more connections.
+				return;
+			}
 			// Runs on the accept thread before the next accept is posted, so a slow subscriber
 			// delays new connections.
 			if (OnClientConnection != null)

@@ -77,7 +77,7 @@ namespace Zaltevel.Net.TCPService
 			int iRsz = 0;
 			byte[] buffer = new byte[256];
 
-			while(_clientConnection.IsBound)
+			while(_clientConnection.Connected)
 			{
 				// A message may be split across calls or merged with the next one, and at most 256
 				// bytes arrive each time; OnDataReceived must reassemble it.

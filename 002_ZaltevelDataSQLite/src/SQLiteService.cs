@@ -40,7 +40,7 @@ namespace Zaltevel.Data.SQLite
             string result = "";
             foreach (string file in files)
             {
-                string str = file.Replace("Databases\\", "");
+                string str = Path.GetFileName(file);
                 str = str.Replace(".sdb", "");
 
                 result += str + "\r\n";

@@ -14,7 +14,7 @@ namespace SQLiteDemoServer
 			log4net.Config.XmlConfigurator.Configure(log4net_Uri);
 
 			//Set the folder where Databases are stored
-			Global.DatabasePath = "Databases\\";
+			Global.DatabasePath = "Databases" + System.IO.Path.DirectorySeparatorChar;
 			Console.WriteLine("Database location set to " + Global.DatabasePath);
 
 			Console.WriteLine("Starting the SQLite Service ... ");

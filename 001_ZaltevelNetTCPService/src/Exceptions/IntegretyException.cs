@@ -18,8 +18,7 @@ namespace Zaltevel.Net.TCPService.Exceptions
 
 		public override string ToString()
 		{
-			// Adds no space before "offending", so the message runs straight into it.
-			return Message + "offending connection: " + _endpoint.ToString();
+			return Message + " offending connection: " + _endpoint.ToString();
 		}
 	}
 }

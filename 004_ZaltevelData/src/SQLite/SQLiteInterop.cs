@@ -16,7 +16,7 @@ namespace Zaltevel.Data.SQLite {
         [DllImport("sqlite3.dll", CharSet = CharSet.Ansi)]
         public static extern int sqlite3_close(IntPtr ptr);
         [DllImport("sqlite3.dll", CharSet = CharSet.Ansi)]
-        public static extern string sqlite3_errmsg(IntPtr ptr);
+        public static extern IntPtr sqlite3_errmsg(IntPtr ptr);
         [DllImport("sqlite3.dll", CharSet = CharSet.Ansi)]
         public static extern int sqlite3_errcode(IntPtr ptr);
         [DllImport("sqlite3.dll", CharSet = CharSet.Ansi)]
@@ -32,7 +32,7 @@ namespace Zaltevel.Data.SQLite {
         [DllImport("sqlite3.dll", CharSet = CharSet.Ansi)]
         public static extern int sqlite_changes(IntPtr ptr);
         [DllImport("sqlite3.dll", CharSet = CharSet.Ansi)]
-        public static extern string sqlite3_libversion();
+        public static extern IntPtr sqlite3_libversion();
         [DllImport("sqlite3.dll", CharSet = CharSet.Ansi)]
         public static extern int sqlite3_prepare(IntPtr db, string zSql,
             int nBytes, out IntPtr ppStmt, out string pzTail);
@@ -58,7 +58,7 @@ namespace Zaltevel.Data.SQLite {
         [DllImport("sqlite3.dll", CharSet = CharSet.Ansi)]
         public static extern int sqlite3_finalize(IntPtr statement);
         [DllImport("sqlite3.dll", CharSet = CharSet.Ansi)]
-        public static extern string sqlite3_column_decltype(IntPtr statement, int i);
+        public static extern IntPtr sqlite3_column_decltype(IntPtr statement, int i);
         [DllImport("sqlite3.dll", CharSet = CharSet.Ansi)]
         public static extern int sqlite3_bind_blob(IntPtr statement, int index, string str,
             int length, int alwaysNeg1);
@@ -134,7 +134,7 @@ namespace Zaltevel.Data.SQLite {
             SQLITE_TYPE retVal = (SQLITE_TYPE)type;
 
             if (retVal == SQLITE_TYPE.SQLITE_NULL) {
-                string decl = sqlite3_column_decltype(statement, col);
+                string decl = Marshal.PtrToStringAnsi(sqlite3_column_decltype(statement, col));
                 System.Diagnostics.Trace.WriteLine("Type determined to be " + decl);
 
                 if(decl == null) {

@@ -13,8 +13,8 @@ namespace Zaltevel.Data.SQLite {
             new List<SQLiteParameter>();
 
         /// <summary>
-        /// A raw value is wrapped in a new unnamed parameter. The return value is the new count,
-        /// not the zero-based index, so adding to an empty collection returns 1.
+        /// A raw value is wrapped in a new unnamed parameter. The return value is the new
+        /// parameter's zero-based index.
         /// </summary>
         public override int Add(object value) {
             if (value is SQLiteParameter) {
@@ -27,7 +27,7 @@ namespace Zaltevel.Data.SQLite {
                 _params.Add(p);
             }
 
-            return _params.Count;
+            return _params.Count - 1;
         }
 
         public override void AddRange(Array values) {

@@ -109,6 +109,9 @@ namespace Zaltevel.Data.SQLiteClient {
         }
       }
       SetDBState(ConnectionState.Open);
+      if (OnConnectionOpened != null) {
+        OnConnectionOpened(_dbName);
+      }
     }
 
     public override void ChangeDatabase(string databaseName) {
@@ -118,6 +121,9 @@ namespace Zaltevel.Data.SQLiteClient {
     public override void Close() {
       _conn.Close();
       SetDBState(ConnectionState.Closed);
+      if (OnConnectionClosed != null) {
+        OnConnectionClosed(_dbName);
+      }
     }
 
     protected override DbCommand CreateDbCommand() {

@@ -29,7 +29,7 @@ namespace Zaltevel.Data.SQLiteClient {
         /// closed, so Open after Close fails.
         /// </summary>
         private TcpClient _client = new TcpClient();
-        private NetworkStream _stream;
+        protected NetworkStream _stream;
 
         public SimpleTCPClient() {
         }
