@@ -56,11 +56,14 @@ namespace Zaltevel.Tests
 				Assert.Equal(OK, Query(peer, "UPDATE t SET name = 'uno' WHERE id = 1"));
 				Assert.Equal(OK, Query(peer, "DELETE FROM t WHERE id = 2"));
 				Assert.Equal("<result><return>FAIL</return><reason>SQLITE_CONSTRAINT</reason></result>", Query(peer, "INSERT INTO t VALUES (1, 'again')"));
+				// A refused statement's parameters are not bound to the next one.
+				Assert.Contains("<reason>no such table: nothere</reason>", peer.Ask("<parameter>8</parameter><query>INSERT INTO nothere VALUES (?)</query>", "</result>"));
+				Assert.Equal(OK, peer.Ask("<parameter>9</parameter><parameter>nine</parameter><query>INSERT INTO t VALUES (?, ?)</query>", "</result>"));
 			}
 			using (Peer peer = new Peer(ServerFixture.XmlPort))
 			{
 				Query(peer, "use changed;");
-				Assert.Contains("<NewDataSet><Table><id>1</id><name>uno</name></Table></NewDataSet>", Query(peer, "SELECT * FROM t"));
+				Assert.Contains("<NewDataSet><Table><id>1</id><name>uno</name></Table><Table><id>9</id><name>nine</name></Table></NewDataSet>", Query(peer, "SELECT * FROM t"));
 			}
 		}
 

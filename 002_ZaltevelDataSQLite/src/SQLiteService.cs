@@ -655,6 +655,7 @@ namespace Zaltevel.Data.SQLite
             }
             catch (Exception e)
             {
+                CurrentCommand = null;
                 return BuildResponse(SQLiteService.FAIL, e.Message);
             }
 
