@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.Common;
+using System.Globalization;
 using System.Xml;
 using Zaltevel.Data.SQLite;
 
@@ -38,7 +39,7 @@ namespace Zaltevel.Data.SQLiteClient {
         private XmlElement Send() {
             XMLTCPClient client = _conn.XMLClient;
             foreach (SQLiteClientParameter p in _params) {
-                client.SendParameter(Convert.ToString(p.Value));
+                client.SendParameter(Convert.ToString(p.Value, CultureInfo.InvariantCulture));
             }
 
             if (!client.SendCommand(_commandText)) {
