@@ -1,5 +1,8 @@
 using System.Collections.Generic;
 using System.Data.Common;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using Xunit;
 using Zaltevel.Data.SQLite;
 using Zaltevel.Data.SQLiteClient;
@@ -7,7 +10,7 @@ using Zaltevel.Data.SQLiteClient;
 namespace Zaltevel.Tests
 {
 	/// <summary>
-	/// SQLiteClientConnection against the XML service.
+	/// SQLiteClientConnection against the XML service, and the parameter collections of both commands.
 	/// </summary>
 	[Collection("Server")]
 	public class SQLiteClientTests
@@ -71,6 +74,44 @@ namespace Zaltevel.Tests
 			conn.Open();
 			conn.Close();
 			Assert.Equal(new[] { "opened events", "closed events" }, seen);
+		}
+	
+
+		[Fact]
+		public void ParameterCollectionsFindAParameterByItselfAndByName()
+		{
+			foreach (DbCommand cmd in new DbCommand[] { new SQLiteCommand(new SQLiteConnection()), new SQLiteClientConnection().CreateCommand() })
+			{
+				SQLiteClientParameter first = new SQLiteClientParameter();
+				first.ParameterName = "first";
+				first.Value = "a";
+				SQLiteClientParameter second = new SQLiteClientParameter();
+				cmd.Parameters.Add(first);
+				cmd.Parameters.Add(second);
+				Assert.True(cmd.Parameters.Contains("first"));
+				Assert.False(cmd.Parameters.Contains("a"));
+				Assert.Equal(1, cmd.Parameters.IndexOf(second));
+				cmd.Parameters.Remove(first);
+				Assert.Equal(0, cmd.Parameters.IndexOf(second));
+			}
+		}
+
+		[Fact]
+		public void WriteReportsASendThatFails()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			SimpleTCPClient client = new SimpleTCPClient();
+			client.Host = "127.0.0.1";
+			client.Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			client.Open();
+			Socket peer = listener.AcceptSocket();
+			// Closing with a zero linger resets the connection.
+			peer.LingerState = new LingerOption(true, 0);
+			peer.Close();
+			listener.Stop();
+			Thread.Sleep(200);
+			Assert.False(client.Write("<query>show databases</query>"));
 		}
 	}
 }

@@ -59,11 +59,13 @@ namespace Zaltevel.Tests
 				// A refused statement's parameters are not bound to the next one.
 				Assert.Contains("<reason>no such table: nothere</reason>", peer.Ask("<parameter>8</parameter><query>INSERT INTO nothere VALUES (?)</query>", "</result>"));
 				Assert.Equal(OK, peer.Ask("<parameter>9</parameter><parameter>nine</parameter><query>INSERT INTO t VALUES (?, ?)</query>", "</result>"));
+				// A query ahead of a parameter in the same chunk runs first.
+				Assert.Equal(OK + OK, peer.Ask("<query>INSERT INTO t VALUES (2, 'two')</query><parameter>3</parameter><query>INSERT INTO t VALUES (?, 'three')</query>", OK + OK));
 			}
 			using (Peer peer = new Peer(ServerFixture.XmlPort))
 			{
 				Query(peer, "use changed;");
-				Assert.Contains("<NewDataSet><Table><id>1</id><name>uno</name></Table><Table><id>9</id><name>nine</name></Table></NewDataSet>", Query(peer, "SELECT * FROM t"));
+				Assert.Contains("<NewDataSet><Table><id>1</id><name>uno</name></Table><Table><id>2</id><name>two</name></Table><Table><id>3</id><name>three</name></Table><Table><id>9</id><name>nine</name></Table></NewDataSet>", Query(peer, "SELECT * FROM t"));
 			}
 		}
 

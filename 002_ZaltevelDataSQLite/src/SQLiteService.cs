@@ -76,6 +76,7 @@ namespace Zaltevel.Data.SQLite
                         count++;
                     }
                 }
+                reader.Close();
 
                 return string.Format("OK - {0} Rows returned\r\n", count);
             }
@@ -95,6 +96,8 @@ namespace Zaltevel.Data.SQLite
             else if (lCmd.StartsWith("quit;"))
             {
                 this.CloseConnection();
+                _conn.Close();
+                return "OK\r\n";
             }
             else if (lCmd.ToLower() == "show tables;")
             {
@@ -226,6 +229,7 @@ namespace Zaltevel.Data.SQLite
                         count++;
                     }
                 }
+                reader.Close();
 
                 return string.Format("OK - {0} Rows returned\r\n", count);
 
@@ -443,6 +447,7 @@ namespace Zaltevel.Data.SQLite
             else if (cmd.StartsWith("quit"))
             {
                 this.CloseConnection();
+                _conn.Close();
                 return "";
 
             }
@@ -704,7 +709,11 @@ namespace Zaltevel.Data.SQLite
         protected COMMANDTYPE GetNextCommand(out string command)
         {
             
-            string param = ParseRequest(PARAMETERSTART, PARAMETEREND);
+            string param = "";
+            int queryStart = _buffer.IndexOf(QUERYSTART);
+            // A query that comes ahead of the parameter is taken first.
+            if (queryStart < 0 || _buffer.IndexOf(PARAMETERSTART) < queryStart)
+                param = ParseRequest(PARAMETERSTART, PARAMETEREND);
 
             if (param != "") 
             {

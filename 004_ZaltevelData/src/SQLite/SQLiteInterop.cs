@@ -28,9 +28,9 @@ namespace Zaltevel.Data.SQLite {
         [DllImport("sqlite3.dll", CharSet = CharSet.Ansi)]
         protected static extern void sqlite3_free_table(IntPtr results);
         [DllImport("sqlite3.dll", CharSet = CharSet.Ansi)]
-        public static extern int sqlite3_last_insert_rowid(IntPtr ptr);
+        public static extern long sqlite3_last_insert_rowid(IntPtr ptr);
         [DllImport("sqlite3.dll", CharSet = CharSet.Ansi)]
-        public static extern int sqlite_changes(IntPtr ptr);
+        public static extern int sqlite3_changes(IntPtr ptr);
         [DllImport("sqlite3.dll", CharSet = CharSet.Ansi)]
         public static extern IntPtr sqlite3_libversion();
         [DllImport("sqlite3.dll", CharSet = CharSet.Ansi)]
@@ -50,7 +50,7 @@ namespace Zaltevel.Data.SQLite {
         [DllImport("sqlite3.dll", CharSet = CharSet.Ansi)]
         public static extern IntPtr sqlite3_column_name(IntPtr statement, int N);
         [DllImport("sqlite3.dll", CharSet = CharSet.Ansi)]
-        public static extern void sqlite3_free(object o);
+        public static extern void sqlite3_free(IntPtr ptr);
         [DllImport("sqlite3.dll", CharSet = CharSet.Ansi)]
         public static extern int sqlite3_column_int(IntPtr statement, int iCol);
         [DllImport("sqlite3.dll", CharSet = CharSet.Ansi)]
@@ -165,7 +165,7 @@ namespace Zaltevel.Data.SQLite {
         /// must not be used afterward.
         /// </summary>
         public static string GetSafeSQLiteString(IntPtr ptr, int len) {         
-            string str = Marshal.PtrToStringAuto(ptr, len);
+            string str = Marshal.PtrToStringAnsi(ptr, len);
             sqlite3_free(ptr);   
             return str;     
         }     

@@ -41,12 +41,11 @@ namespace Zaltevel.Data.SQLite {
         }
 
         /// <summary>
-        /// This overload compares against each parameter's value text, not its name. A null value
-        /// never matches.
+        /// True when a parameter has that name.
         /// </summary>
         public override bool Contains(string value) {
             foreach(SQLiteParameter t in _params) {
-                if(t.Value != null && t.Value.ToString() == value) {
+                if(t.ParameterName == value) {
                     return true;
                 }
             }
@@ -108,13 +107,12 @@ namespace Zaltevel.Data.SQLite {
         }
 
         /// <summary>
-        /// The object comparison is by reference, so a boxed number equal in value to a stored one
-        /// does not match.
+        /// Matches only the same parameter instance, by reference; -1 when it is not here.
         /// </summary>
         public override int IndexOf(object value) {
             for (int x = 0; x < _params.Count; x++) {
                 SQLiteParameter p = _params[x];
-                if (p.Value == value) {
+                if ((object)p == value) {
                     return x;
                 }
             }
@@ -150,21 +148,21 @@ namespace Zaltevel.Data.SQLite {
         }
 
         /// <summary>
-        /// This only reports true; the collection takes no locks.
+        /// The collection takes no locks.
         /// </summary>
         public override bool IsSynchronized {
             get {
-                return true;
+                return false;
             }
         }
 
         /// <summary>
-        /// Removes the first parameter whose value is the same reference as the given object;
+        /// Removes the given parameter instance, found by reference;
         /// returning right after removal keeps the loop from continuing over the changed list.
         /// </summary>
         public override void Remove(object value) {
             foreach (SQLiteParameter p in _params) {
-                if(p.Value == value) {
+                if((object)p == value) {
                     _params.Remove(p);
                     return;
                 }

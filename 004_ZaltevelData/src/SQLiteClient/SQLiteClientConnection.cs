@@ -105,6 +105,7 @@ namespace Zaltevel.Data.SQLiteClient {
       // An empty name skips selection and leaves the server's default database in use.
       if(_dbName != "") {
         if(!_conn.SendCommand(String.Format("use {0};", _dbName))) {
+          _conn.Close();
           throw new SQLiteException("Error selecting database");
         }
       }

@@ -41,12 +41,11 @@ namespace Zaltevel.Data.SQLiteClient {
         }
 
         /// <summary>
-        /// This overload compares against each parameter's value text, not its name. A parameter
-        /// with a null value never matches.
+        /// True when a parameter has that name.
         /// </summary>
         public override bool Contains(string value) {
             foreach(SQLiteClientParameter t in _params) {
-                if(t.Value != null && t.Value.ToString() == value) {
+                if(t.ParameterName == value) {
                     return true;
                 }
             }
@@ -108,12 +107,12 @@ namespace Zaltevel.Data.SQLiteClient {
         }
 
         /// <summary>
-        /// The object comparison is by reference, so a separately boxed equal value returns -1.
+        /// Matches only the same parameter instance, by reference; -1 when it is not here.
         /// </summary>
         public override int IndexOf(object value) {
             for (int x = 0; x < _params.Count; x++) {
                 SQLiteClientParameter p = _params[x];
-                if (p.Value == value) {
+                if ((object)p == value) {
                     return x;
                 }
             }
@@ -149,21 +148,21 @@ namespace Zaltevel.Data.SQLiteClient {
         }
 
         /// <summary>
-        /// This only reports true; no locking happens anywhere in the class.
+        /// No locking happens anywhere in the class.
         /// </summary>
         public override bool IsSynchronized {
             get {
-                return true;
+                return false;
             }
         }
 
         /// <summary>
-        /// Removes only the first parameter whose value is the same reference as the given object;
+        /// Removes only the given parameter instance, found by reference;
         /// returning at once avoids enumerating the changed list.
         /// </summary>
         public override void Remove(object value) {
             foreach (SQLiteClientParameter p in _params) {
-                if(p.Value == value) {
+                if((object)p == value) {
                     _params.Remove(p);
                     return;
                 }

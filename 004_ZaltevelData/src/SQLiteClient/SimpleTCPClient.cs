@@ -25,8 +25,7 @@ namespace Zaltevel.Data.SQLiteClient {
         public int Port = 1234;
 
         /// <summary>
-        /// A single TcpClient is created per instance, and TcpClient cannot be reconnected once
-        /// closed, so Open after Close fails.
+        /// A TcpClient cannot be reconnected once closed, so Close puts a new one in its place.
         /// </summary>
         private TcpClient _client = new TcpClient();
         protected NetworkStream _stream;
@@ -41,12 +40,13 @@ namespace Zaltevel.Data.SQLiteClient {
 
         public void Close() {
             _client.Close();
+            _client = new TcpClient();
             _stream = null;
         }
 
         /// <summary>
-        /// Returns false only when not connected. A write error closes the socket but still returns
-        /// true.
+        /// Returns false when not connected, or when the write fails; a write error closes the
+        /// socket.
         /// </summary>
         public bool Write(string str) {
             if (_stream == null || !_client.Connected) {
@@ -59,6 +59,7 @@ namespace Zaltevel.Data.SQLiteClient {
             }
             catch (Exception) {
                 _client.Close();
+                return false;
             }
 
             return true;
