@@ -127,7 +127,7 @@ namespace Zaltevel.Data.SQLite
             }
             else
             {
-                return ExecuteCommend(cmd);
+                return ExecuteCommand(cmd);
             }
 
         }
@@ -241,7 +241,7 @@ namespace Zaltevel.Data.SQLite
         }
 
 
-        protected string ExecuteCommend(string sql)
+        protected string ExecuteCommand(string sql)
         {
             try
             {
@@ -320,8 +320,8 @@ namespace Zaltevel.Data.SQLite
                     if (command.Length > 0)
                     {
 
-                        string str2 = this.ProcessCommand(command);
-                        this.Send(str2);
+                        string response = this.ProcessCommand(command);
+                        this.Send(response);
 
                     }
                 }
@@ -461,7 +461,7 @@ namespace Zaltevel.Data.SQLite
             }
             else
             {
-                return ExecuteCommend(cmd);
+                return ExecuteCommand(cmd);
             }
 
 
@@ -635,7 +635,7 @@ namespace Zaltevel.Data.SQLite
         }
 
 
-        protected string ExecuteCommend(string sql)
+        protected string ExecuteCommand(string sql)
         {
 
             try
@@ -753,15 +753,15 @@ namespace Zaltevel.Data.SQLite
 
                 for (COMMANDTYPE type = GetNextCommand(out cmd) ; type != COMMANDTYPE.NONE; type = GetNextCommand(out cmd) )
                 {
-                    string str2;
+                    string response;
                     switch (type)
                     {
                         case COMMANDTYPE.QUERY:
                             
-                            str2 = this.ProcessCommand(cmd);
+                            response = this.ProcessCommand(cmd);
                             
 
-                            this.Send(str2);
+                            this.Send(response);
                             break;
                         case COMMANDTYPE.PARAMETER:
                             

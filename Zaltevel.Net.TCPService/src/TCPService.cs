@@ -152,9 +152,9 @@ namespace Zaltevel.Net.TCPService
 
 			try
 			{
-				object[] typeA = new object[1];
-				typeA[0] = client;
-				_service = (TCPServiceBase)Activator.CreateInstance(_type, typeA);
+				object[] constructorArgs = new object[1];
+				constructorArgs[0] = client;
+				_service = (TCPServiceBase)Activator.CreateInstance(_type, constructorArgs);
 				logger.Debug("Starting polling");
 				// Blocks until the peer disconnects or the service asks to close.
 				_service.StartPolling();

@@ -62,9 +62,9 @@ namespace Zaltevel.Net.TCPService
 
 		protected void TraceHex(string str)
 		{
-			foreach (char chA in str)
+			foreach (char ch in str)
 			{
-				int numA = (int)chA;
+				int numA = (int)ch;
 				String textA = Convert.ToString(numA, 16);
 				Console.Write(textA + " ");
 			}
@@ -74,20 +74,20 @@ namespace Zaltevel.Net.TCPService
 		private void Polling()
 		{
 			logger.Debug("Starting Polling");
-			int iRsz = 0;
+			int bytesRead = 0;
 			byte[] buffer = new byte[256];
 
 			while(_clientConnection.Connected)
 			{
 				// A message may be split across calls or merged with the next one, and at most 256
 				// bytes arrive each time; OnDataReceived must reassemble it.
-				iRsz = _clientConnection.Receive(buffer);
+				bytesRead = _clientConnection.Receive(buffer);
 				// A zero-byte read means the peer has closed its side.
-				if(iRsz < 1)
+				if(bytesRead < 1)
 					break;
 
-				string buffer2 = System.Text.Encoding.ASCII.GetString(buffer, 0, iRsz);
-				OnDataReceived(buffer2);
+				string data = System.Text.Encoding.ASCII.GetString(buffer, 0, bytesRead);
+				OnDataReceived(data);
 				
 				if(_closeConnection)
 				{

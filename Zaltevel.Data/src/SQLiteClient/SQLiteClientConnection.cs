@@ -11,7 +11,7 @@ namespace Zaltevel.Data.SQLiteClient {
   /// sending a "use" command after the socket opens.
   /// </summary>
   public class SQLiteClientConnection : DbConnection, IDisposable {
-    public delegate void ConnectionChange(string dbClosed);
+    public delegate void ConnectionChange(string dbName);
     public event ConnectionChange OnConnectionClosed;
     public event ConnectionChange OnConnectionOpened;
 
@@ -47,18 +47,18 @@ namespace Zaltevel.Data.SQLiteClient {
     /// without '=', a trailing ';' or a repeated key throws.
     /// </summary>
     public static void ParseConnectionString(string str, out string host, out int port, out string database) {
-        Dictionary<string, string> things = new Dictionary<string,string>();
+        Dictionary<string, string> settings = new Dictionary<string,string>();
         string[] split = str.Split(new char[] {';'});
 
         foreach (string item in split) {
-            string[] subsplit = item.Split(new char[] {'='});
-            things.Add(subsplit[0].ToLower(), subsplit[1]);
+            string[] keyValue = item.Split(new char[] {'='});
+            settings.Add(keyValue[0].ToLower(), keyValue[1]);
         }
 
-        host = things["host"];
-        port = int.Parse(things["port"]);
-        if(things.ContainsKey("database")) {
-            database = things["database"];
+        host = settings["host"];
+        port = int.Parse(settings["port"]);
+        if(settings.ContainsKey("database")) {
+            database = settings["database"];
         }
         else {
             database = "";

@@ -81,8 +81,8 @@ namespace Zaltevel.Data.SQLiteClient {
             StringBuilder data = new StringBuilder();
             while (_stream.DataAvailable && numBytes > 0) {
                 numBytes = _stream.Read(arr, 0, arr.Length);
-                string tempString = Encoding.ASCII.GetString(arr, 0, numBytes);
-                data.Append(tempString);
+                string chunk = Encoding.ASCII.GetString(arr, 0, numBytes);
+                data.Append(chunk);
             }
 
             return data.ToString();
