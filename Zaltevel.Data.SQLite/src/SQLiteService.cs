@@ -99,11 +99,11 @@ namespace Zaltevel.Data.SQLite
                 _conn.Close();
                 return "OK\r\n";
             }
-            else if (lCmd.ToLower() == "show tables;")
+            else if (lCmd == "show tables;")
             {
                 return ListTables();
             }
-            else if (lCmd.ToLower() == "show databases;")
+            else if (lCmd == "show databases;")
             {
                 return ListDatabases();
             }
@@ -266,7 +266,7 @@ namespace Zaltevel.Data.SQLite
             }
             catch (Exception e)
             {
-                return "FAIL - "+e.Message+"\r\n"; ;
+                return "FAIL - "+e.Message+"\r\n";
             }
 
         }
@@ -296,9 +296,7 @@ namespace Zaltevel.Data.SQLite
                     string cmd = str.Substring(0, index + 1);
 
                     _content.Remove(0, index + 1);
-                    char[] cs;
-                    cs = new char[]{'\r', '\n'};
-                    return cmd.TrimStart(cs);
+                    return cmd.TrimStart('\r', '\n');
                 }
 
 

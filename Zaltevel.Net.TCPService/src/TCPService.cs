@@ -136,7 +136,7 @@ namespace Zaltevel.Net.TCPService
 			// Reposts the accept before handing the client off, so the listener keeps taking
 			// connections while this client is served.
 			listener.BeginAccept(new AsyncCallback(AcceptCallback), listener);
-			ar = _clientHandler.BeginInvoke(client, null, this);
+			_clientHandler.BeginInvoke(client, null, this);
 
 		}
 

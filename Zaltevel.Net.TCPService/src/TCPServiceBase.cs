@@ -64,9 +64,7 @@ namespace Zaltevel.Net.TCPService
 		{
 			foreach (char ch in str)
 			{
-				int numA = (int)ch;
-				String textA = Convert.ToString(numA, 16);
-				Console.Write(textA + " ");
+				Console.Write(Convert.ToString(ch, 16) + " ");
 			}
 			Console.Write("\r\n");
 		}

@@ -85,9 +85,8 @@ namespace Zaltevel.Data.SQLite {
             int ret = sqlite3_prepare_v2(db, ptrSQL, nBytes, ref ppStmt, ref ptrPzTail);
 
             if (ptrPzTail != IntPtr.Zero) {
-                string strPzTail = Marshal.PtrToStringAnsi(ptrPzTail);
-                System.Diagnostics.Trace.WriteLine(strPzTail);
-                pzTail = strPzTail;
+                pzTail = Marshal.PtrToStringAnsi(ptrPzTail);
+                System.Diagnostics.Trace.WriteLine(pzTail);
             }
             else {
                 pzTail = "";
@@ -130,8 +129,7 @@ namespace Zaltevel.Data.SQLite {
         /// integer. An expression column with no declared type falls back to text.
         /// </summary>
         public static SQLITE_TYPE LookupColumnType(IntPtr statement, int col) {
-            int type = sqlite3_column_type(statement, col);
-            SQLITE_TYPE retVal = (SQLITE_TYPE)type;
+            SQLITE_TYPE retVal = (SQLITE_TYPE)sqlite3_column_type(statement, col);
 
             if (retVal == SQLITE_TYPE.SQLITE_NULL) {
                 string decl = Marshal.PtrToStringAnsi(sqlite3_column_decltype(statement, col));

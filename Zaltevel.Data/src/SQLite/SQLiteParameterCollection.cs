@@ -18,8 +18,7 @@ namespace Zaltevel.Data.SQLite {
         /// </summary>
         public override int Add(object value) {
             if (value is SQLiteParameter) {
-                SQLiteParameter p = (SQLiteParameter)value;
-                _params.Add(p);
+                _params.Add((SQLiteParameter)value);
             }
             else {
                 SQLiteParameter p = new SQLiteParameter();
@@ -57,7 +56,7 @@ namespace Zaltevel.Data.SQLite {
         /// </summary>
         public override bool Contains(object value) {
             foreach (SQLiteParameter t in _params) {
-                if ((object)t == value) {
+                if (t == value) {
                     return true;
                 }
             }
@@ -112,7 +111,7 @@ namespace Zaltevel.Data.SQLite {
         public override int IndexOf(object value) {
             for (int x = 0; x < _params.Count; x++) {
                 SQLiteParameter p = _params[x];
-                if ((object)p == value) {
+                if (p == value) {
                     return x;
                 }
             }
@@ -125,8 +124,7 @@ namespace Zaltevel.Data.SQLite {
         /// </summary>
         public override void Insert(int index, object value) {
             if(value is SQLiteParameter) {
-                SQLiteParameter p = (SQLiteParameter)value;
-                _params.Insert(index, p);
+                _params.Insert(index, (SQLiteParameter)value);
             }
             else {
                 SQLiteParameter p = new SQLiteParameter();
@@ -162,7 +160,7 @@ namespace Zaltevel.Data.SQLite {
         /// </summary>
         public override void Remove(object value) {
             foreach (SQLiteParameter p in _params) {
-                if((object)p == value) {
+                if(p == value) {
                     _params.Remove(p);
                     return;
                 }
@@ -203,9 +201,7 @@ namespace Zaltevel.Data.SQLite {
         }
 
         protected override void SetParameter(int index, DbParameter value) {
-            SQLiteParameter p = (SQLiteParameter)value;
-
-            _params[index] = p;
+            _params[index] = (SQLiteParameter)value;
         }
 
         public override object SyncRoot {

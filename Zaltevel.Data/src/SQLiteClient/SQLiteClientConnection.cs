@@ -128,8 +128,7 @@ namespace Zaltevel.Data.SQLiteClient {
     }
 
     protected override DbCommand CreateDbCommand() {
-      SQLiteClientCommand cmd = new SQLiteClientCommand(this);
-      return cmd;
+      return new SQLiteClientCommand(this);
     }
 
     /// <summary>

@@ -18,8 +18,7 @@ namespace Zaltevel.Data.SQLiteClient {
         /// </summary>
         public override int Add(object value) {
             if (value is SQLiteClientParameter) {
-                SQLiteClientParameter p = (SQLiteClientParameter)value;
-                _params.Add(p);
+                _params.Add((SQLiteClientParameter)value);
             }
             else {
                 SQLiteClientParameter p = new SQLiteClientParameter();
@@ -57,7 +56,7 @@ namespace Zaltevel.Data.SQLiteClient {
         /// </summary>
         public override bool Contains(object value) {
             foreach (SQLiteClientParameter t in _params) {
-                if ((object)t == value) {
+                if (t == value) {
                     return true;
                 }
             }
@@ -112,7 +111,7 @@ namespace Zaltevel.Data.SQLiteClient {
         public override int IndexOf(object value) {
             for (int x = 0; x < _params.Count; x++) {
                 SQLiteClientParameter p = _params[x];
-                if ((object)p == value) {
+                if (p == value) {
                     return x;
                 }
             }
@@ -125,8 +124,7 @@ namespace Zaltevel.Data.SQLiteClient {
         /// </summary>
         public override void Insert(int index, object value) {
             if(value is SQLiteClientParameter) {
-                SQLiteClientParameter p = (SQLiteClientParameter)value;
-                _params.Insert(index, p);
+                _params.Insert(index, (SQLiteClientParameter)value);
             }
             else {
                 SQLiteClientParameter p = new SQLiteClientParameter();
@@ -162,7 +160,7 @@ namespace Zaltevel.Data.SQLiteClient {
         /// </summary>
         public override void Remove(object value) {
             foreach (SQLiteClientParameter p in _params) {
-                if((object)p == value) {
+                if(p == value) {
                     _params.Remove(p);
                     return;
                 }
@@ -202,9 +200,7 @@ namespace Zaltevel.Data.SQLiteClient {
         }
 
         protected override void SetParameter(int index, DbParameter value) {
-            SQLiteClientParameter p = (SQLiteClientParameter)value;
-
-            _params[index] = p;
+            _params[index] = (SQLiteClientParameter)value;
         }
 
         public override object SyncRoot {
