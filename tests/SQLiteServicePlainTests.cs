@@ -14,6 +14,7 @@ namespace Zaltevel.Tests
 			using (Peer peer = new Peer(ServerFixture.PlainPort))
 			{
 				peer.ReadUntil("OK\r\n");
+				Assert.Equal("FAIL - Unknown error\r\n", peer.Ask("use sub/x;\r\n", "\r\n"));
 				Assert.Equal("OK\r\n", peer.Ask("use plainlist;\r\n", "\r\n"));
 				peer.Ask("CREATE TABLE listed (id INTEGER);\r\n", "\r\n");
 				Assert.Contains("\r\nplainlist\r\n", "\r\n" + peer.Ask("show databases;\r\n", "OK\r\n"));

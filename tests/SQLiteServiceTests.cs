@@ -31,6 +31,9 @@ namespace Zaltevel.Tests
 				Assert.True(File.Exists(Path.Combine(_server.Folder, "created.sdb")));
 				Assert.Contains("<reason>No Database Specified.", Query(peer, "use ;"));
 				Assert.Equal("<result><return>FAIL</return><reason>Invalid Database Name</reason></result>", Query(peer, "use ../x;"));
+				// A file the engine can't open is refused, and the connection goes on.
+				Assert.Equal("<result><return>FAIL</return><reason>Unknown Error</reason></result>", Query(peer, "use sub/x;"));
+				Assert.Equal(OK, Query(peer, "use created;"));
 			}
 		}
 
@@ -78,7 +81,7 @@ namespace Zaltevel.Tests
 				Query(peer, "CREATE TABLE p (id INTEGER, price FLOAT)");
 				Query(peer, "INSERT INTO p VALUES (1, NULL)");
 				Query(peer, "INSERT INTO p VALUES (2, 2.5)");
-				Assert.Contains("<returnedData>?<NewDataSet><Table><id>1</id></Table><Table><id>2</id><price>2.5</price></Table></NewDataSet></returnedData>",
+				Assert.Contains("<returnedData><NewDataSet><Table><id>1</id></Table><Table><id>2</id><price>2.5</price></Table></NewDataSet></returnedData>",
 					Query(peer, "SELECT * FROM p"));
 				Assert.Equal("<result><return>FAIL</return><reason>no such table: nothere</reason></result>", Query(peer, "SELECT * FROM nothere"));
 			}

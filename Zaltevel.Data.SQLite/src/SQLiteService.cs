@@ -167,7 +167,7 @@ namespace Zaltevel.Data.SQLite
                     return "OK\r\n";
                 }
             }
-            return "FAIL - Unknown error";
+            return "FAIL - Unknown error\r\n";
         }
 
         private static bool IsInDatabaseFolder(string name)
@@ -612,7 +612,7 @@ namespace Zaltevel.Data.SQLite
             try
             {
                 stream = new MemoryStream();
-                writer = new XmlTextWriter(stream, Encoding.Unicode);
+                writer = new XmlTextWriter(stream, new UnicodeEncoding(false, false));
                 xmlDS.WriteXml(writer);
                 int count = (int)stream.Length;
                 byte[] arr = new byte[count];

@@ -32,15 +32,14 @@ namespace Zaltevel.Data.SQLite {
         }
 
         /// <summary>
-        /// A file the engine cannot open throws, and the connection stays closed.
+        /// A file the engine cannot open leaves the connection closed; callers check State.
         /// </summary>
         public override void Open() {
             int ret = SQLiteInterop.sqlite3_open(_connStr, ref _db);
             if (ret != (int)SQLITE_ERROR.SQLITE_OK) {
-                string message = ErrorMessage;
                 SQLiteInterop.sqlite3_close(_db);
                 _db = IntPtr.Zero;
-                throw new SQLiteException(message);
+                return;
             }
             _state = ConnectionState.Open;
         }
